@@ -102,9 +102,9 @@ namespace Verse
 
         public static void Save(string path, ModSettings settings)
         {
-            node = new XElement("ModSettings");
+            XElement saved = node = new XElement("ModSettings");
             Run(LoadSaveMode.Saving, settings);
-            new XDocument(new XElement("SettingsBlock", node)).Save(path);
+            new XDocument(new XElement("SettingsBlock", saved)).Save(path);
         }
 
         public static void Load(string path, ModSettings settings)
