@@ -31,11 +31,20 @@ namespace Verse
             Find.WindowStack.WindowStackOnGUI();
         }
 
-        /// <summary>A mouse-down at the middle of the first drawn line that holds the text.</summary>
+        /// <summary>A mouse-down at the middle of the drawn line that is the text, else the first that holds it.</summary>
         public static Event ClickOn(string text, int button = 0)
         {
-            Rect rect = Lines.First(l => l.Text.Contains(text)).Rect;
-            return new Event { type = EventType.MouseDown, button = button, mousePosition = rect.center };
+            Event ev = At(text);
+            ev.type = EventType.MouseDown;
+            ev.button = button;
+            return ev;
+        }
+
+        /// <summary>A repaint with the mouse at the middle of the drawn line, as ClickOn finds it.</summary>
+        public static Event At(string text)
+        {
+            Rect rect = (Lines.Any(l => l.Text == text) ? Lines.First(l => l.Text == text) : Lines.First(l => l.Text.Contains(text))).Rect;
+            return new Event { mousePosition = rect.center };
         }
 
         public static Event Key(char character, KeyCode keyCode = KeyCode.None) => new Event { type = EventType.KeyDown, character = character, keyCode = keyCode };

@@ -62,10 +62,28 @@ public static class Host
         return command;
     }
 
-    /// <summary>One frame of the grid for the selection; the event is a plain repaint when null.</summary>
-    public static void Frame(Event ev, params object[] selected)
+    /// <summary>One frame of the grid for the selection, giving the gizmo under the mouse; the event is a plain repaint when null.</summary>
+    public static Gizmo Frame(Event ev, params object[] selected)
     {
-        StandInScreen.Frame(ev, () => GizmoGridDrawer.DrawGizmoGridFor(selected, out _));
+        Gizmo mouseover = null;
+        StandInScreen.Frame(ev, () => GizmoGridDrawer.DrawGizmoGridFor(selected, out mouseover));
+        return mouseover;
+    }
+
+    /// <summary>Draws the grid, then types each character as a key press.</summary>
+    public static void Type(string text, params object[] selected)
+    {
+        foreach (char c in text)
+        {
+            Frame(StandInScreen.Key(c), selected);
+        }
+    }
+
+    public static MagicBookSettings Saved()
+    {
+        MagicBookSettings saved = new MagicBookSettings();
+        Scribe.Load(mod.SettingsPath, saved);
+        return saved;
     }
 
     public static bool Drawn(string text) => StandInScreen.Lines.Any(l => l.Text.Contains(text));

@@ -17,9 +17,7 @@ public class ModLoadTests
         Assert.NotNull(MagicBookMod.Settings);
         MagicBookMod.Settings.affectAnimals = true;
         mod.WriteSettings();
-        MagicBookSettings saved = new MagicBookSettings();
-        Scribe.Load(mod.SettingsPath, saved);
-        Assert.True(saved.affectAnimals);
+        Assert.True(Host.Saved().affectAnimals);
         foreach (MethodInfo method in new[] { AccessTools.Method(typeof(GizmoGridDrawer), nameof(GizmoGridDrawer.DrawGizmoGrid)), AccessTools.Method(typeof(GizmoGridDrawer), nameof(GizmoGridDrawer.DrawGizmoGridFor)) })
         {
             Assert.Contains("ALRIVIK.spellbook", Harmony.GetPatchInfo(method).Owners);
