@@ -31,7 +31,7 @@ namespace Verse
             Find.WindowStack.WindowStackOnGUI();
         }
 
-        /// <summary>A mouse-down at the middle of the drawn line that is the text, else the first that holds it.</summary>
+        /// <summary>A mouse-down at the middle of the topmost drawn line that is the text, else the topmost that holds it.</summary>
         public static Event ClickOn(string text, int button = 0)
         {
             Event ev = At(text);
@@ -43,7 +43,7 @@ namespace Verse
         /// <summary>A repaint with the mouse at the middle of the drawn line, as ClickOn finds it.</summary>
         public static Event At(string text)
         {
-            Rect rect = (Lines.Any(l => l.Text == text) ? Lines.First(l => l.Text == text) : Lines.First(l => l.Text.Contains(text))).Rect;
+            Rect rect = (Lines.Any(l => l.Text == text) ? Lines.Last(l => l.Text == text) : Lines.Last(l => l.Text.Contains(text))).Rect;
             return new Event { mousePosition = rect.center };
         }
 
