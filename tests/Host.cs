@@ -70,6 +70,15 @@ public static class Host
         return mouseover;
     }
 
+    /// <summary>A frame with a click on the topmost line that shows the text, then a plain frame to show the outcome.</summary>
+    public static void Click(string text, object selected, int button = 0)
+    {
+        Frame(StandInScreen.ClickOn(text, button), selected);
+        Frame(null, selected);
+    }
+
+    public static MagicBookWindow Window => Find.WindowStack.Windows.OfType<MagicBookWindow>().SingleOrDefault();
+
     /// <summary>Draws the grid, then types each character as a key press.</summary>
     public static void Type(string text, params object[] selected)
     {
@@ -77,6 +86,8 @@ public static class Host
         {
             Frame(StandInScreen.Key(c), selected);
         }
+
+        Frame(null, selected);
     }
 
     public static MagicBookSettings Saved()
