@@ -208,7 +208,7 @@ namespace ALRIVIK.Spellbook
             {
                 // Texture rows start at the bottom, so y=0 gets the bottom colour and y=height-1
                 // the top; the height<=1 guard avoids dividing by zero for a single-row texture.
-                float t = height <= 1 ? 0f : (float)y / (float)(height - 1);
+                float t = height <= 1 ? 0f : (float)y / (height - 1);
                 Color baseColor = Color.Lerp(bottom, top, t);
 
                 for (int x = 0; x < width; x++)
@@ -253,7 +253,6 @@ namespace ALRIVIK.Spellbook
             tex.wrapMode = TextureWrapMode.Clamp;
             tex.filterMode = FilterMode.Bilinear;
 
-            Color clear = Color.clear;
             Color outline = new Color(0.020f, 0.020f, 0.040f, 1f);
             Color coverDark = new Color(0.240f, 0.180f, 0.400f, 1f);
             Color coverMid = new Color(0.160f, 0.120f, 0.300f, 1f);
@@ -363,7 +362,7 @@ namespace ALRIVIK.Spellbook
             };
 
             // Starts fully transparent, so every pixel the book does not paint stays see-through.
-            Fill(tex, clear);
+            Fill(tex, Color.clear);
 
             // Outline one pixel larger than the back cover on every side: x 16..58, y 11..57.
             FillRect(tex, backLeft - 1, coverBottom + backOffsetY - 1, coverWidth + 2, coverHeight + 2, outline);
@@ -372,7 +371,7 @@ namespace ALRIVIK.Spellbook
                 // t runs 0..1 over the 44 steps from y 12 to 56, and the Blend3 result is pulled
                 // 32% toward coverDeep. The back cover thus stays darker than the front, which
                 // uses the same ramp without that pull.
-                float t = (float)(y - (coverBottom + backOffsetY)) / (float)((coverTopY + backOffsetY) - (coverBottom + backOffsetY));
+                float t = (float)(y - (coverBottom + backOffsetY)) / ((coverTopY + backOffsetY) - (coverBottom + backOffsetY));
                 Color c = Color.Lerp(Blend3(coverDeep, coverMid, coverDark, t), coverDeep, 0.32f);
                 for (int x = backLeft; x <= backRight; x++)
                 {
@@ -399,7 +398,7 @@ namespace ALRIVIK.Spellbook
                 // Columns shade from pageLight to pageShadow, left to right (0, 1/3, 2/3, 1). topY
                 // holds each column's lowest row, 10, 10, 11 and 12, which slants the block's
                 // bottom.
-                float shade = (float)x / (float)Mathf.Max(1, edgeWidth - 1);
+                float shade = (float)x / Mathf.Max(1, edgeWidth - 1);
                 Color color = Color.Lerp(pageLight, pageShadow, shade);
                 int topY = edgeBottomY + Mathf.Max(0, x - 1);
                 if (topY <= edgeTopY)
@@ -436,7 +435,7 @@ namespace ALRIVIK.Spellbook
             {
                 // Same 44-step ramp: coverDeep at the bottom, exactly coverMid at y 30 (t=0.5),
                 // coverDark at the top.
-                float t = (float)(y - coverBottom) / (float)(coverTopY - coverBottom);
+                float t = (float)(y - coverBottom) / (coverTopY - coverBottom);
                 Color c = Blend3(coverDeep, coverMid, coverDark, t);
 
                 for (int x = coverLeft; x <= coverRight; x++)
@@ -449,7 +448,7 @@ namespace ALRIVIK.Spellbook
             {
                 // Brightens rows 49..52 across x 13..48: glow is 0.08, 0.16, 0.24 and 0.32 going
                 // up, so the top row gains about 0.10 red, 0.08 green and 0.11 blue, capped at 1.
-                float glow = ((float)y - (coverTopY - 4)) / 4f * 0.32f;
+                float glow = (y - (coverTopY - 4)) / 4f * 0.32f;
                 for (int x = coverLeft + 2; x <= coverRight - 3; x++)
                 {
                     Color c = tex.GetPixel(x, y);
@@ -467,7 +466,7 @@ namespace ALRIVIK.Spellbook
                 {
                     // Left-side shadow over columns x 11..16: alpha 0.16 at x 11, falling by a
                     // sixth per column to about 0.027 at x 16, blended over the cover.
-                    float shade = 1f - ((float)(x - coverLeft) / 6f);
+                    float shade = 1f - ((x - coverLeft) / 6f);
                     Color shadowColor = new Color(coverShadow.r, coverShadow.g, coverShadow.b, coverShadow.a * shade);
                     tex.SetPixel(x, y, BlendOver(tex.GetPixel(x, y), shadowColor));
                 }
@@ -547,7 +546,7 @@ namespace ALRIVIK.Spellbook
                         continue;
                     }
 
-                    float strength = (dist - g) / (float)((g + 8) - g);
+                    float strength = (dist - g) / ((g + 8) - g);
                     float alpha = (1f - strength) * (1f - strength) * gemGlow.a * 0.8f;
                     Color c = new Color(gemGlow.r, gemGlow.g, gemGlow.b, alpha);
                     tex.SetPixel(x, y, BlendOver(tex.GetPixel(x, y), c));
