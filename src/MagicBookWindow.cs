@@ -400,14 +400,13 @@ public class MagicBookWindow : Window
             foreach (var entry in group)
             {
                 var tileWidth = GetEntryWidth(entry, viewRect.width);
-                var rowHeight = CurrentRowHeight;
                 // A tile moves to a new row only if it is not first in its row and would overflow.
                 // At 636 px wide with 75 px tiles and 10 px gaps, the seventh tile ends at 585 and
                 // the eighth would end at 670, so seven tiles fit on each row.
                 if (x > 0f && x + tileWidth > viewRect.width)
                 {
                     x = 0f;
-                    y += rowHeight;
+                    y += RowHeight;
                 }
 
                 var entryRect = new Rect(x, y, tileWidth, GizmoHeight);
@@ -417,7 +416,7 @@ public class MagicBookWindow : Window
 
             // This closes the group's last row, which the wrap check never advanced past, and adds
             // 4 px before the next header.
-            y += CurrentRowHeight + 4f;
+            y += RowHeight + 4f;
         }
         Widgets.EndScrollView();
     }
@@ -494,7 +493,7 @@ public class MagicBookWindow : Window
                 x += tileWidth + Gap;
             }
 
-            height += rows * CurrentRowHeight + 4f;
+            height += rows * RowHeight + 4f;
         }
 
         return Mathf.Max(height + 8f, 1f);
@@ -504,7 +503,7 @@ public class MagicBookWindow : Window
     /// This is the 75 px gizmo height plus 14 px, which leaves room for the 5 px frame that
     /// DrawGizmoTile adds above and below each tile.
     /// </summary>
-    private float CurrentRowHeight => GizmoHeight + 14f;
+    private float RowHeight => GizmoHeight + 14f;
 
     /// <summary>
     /// The gizmo's own width is used, kept between 75 and maxWidth. A NaN or non-positive width
