@@ -40,8 +40,7 @@ public class MagicBookMod : Mod
         bool changed = false;
         // The scroll content height is fixed at 640, and the width leaves 18 pixels for the
         // vertical scrollbar.
-        float height = 640f;
-        var viewRect = new Rect(0f, 0f, inRect.width - 18f, height);
+        var viewRect = new Rect(0f, 0f, inRect.width - 18f, 640f);
 
         Widgets.BeginScrollView(inRect, ref settingsScrollPos, viewRect);
         Listing_Standard listing = new Listing_Standard();
