@@ -32,7 +32,7 @@ public class MagicBookGizmo : Command
     {
         // Height is fixed at 75, and this static rect is overwritten on every draw, so a click
         // uses the position from the latest draw.
-        MagicBookWindow.LastAnchorRect = new Rect(topLeft.x, topLeft.y, GetWidth(maxWidth), 75f);
+        MagicBookWindow.LastAnchorRect = new Rect(topLeft.x, topLeft.y, GetWidth(maxWidth), Height);
         return base.GizmoOnGUI(topLeft, maxWidth, parms);
     }
 

@@ -23,7 +23,7 @@ public class MagicBookWindow : Window
 {
     private const float WindowWidth = 700f;
     private const float WindowHeight = 520f;
-    private const float GizmoHeight = 75f;
+    private const float GizmoHeight = Gizmo.Height;
     private const float Gap = 10f;
     private const float EntryFramePadding = 5f;
     private const float OuterPadding = 8f;

@@ -32,13 +32,15 @@ namespace Verse
 
     public abstract class Gizmo
     {
+        public const float Height = 75f;
+
         public bool disabled;
 
         public float Order { get; set; }
 
         public abstract GizmoResult GizmoOnGUI(Vector2 topLeft, float maxWidth, GizmoRenderParms parms);
 
-        public virtual float GetWidth(float maxWidth) => 75f;
+        public virtual float GetWidth(float maxWidth) => Height;
 
         public virtual void ProcessInput(Event ev)
         {
@@ -81,7 +83,7 @@ namespace Verse
         /// <summary>Keeps the button as a drawn line and answers a mouse-down inside it.</summary>
         public override GizmoResult GizmoOnGUI(Vector2 topLeft, float maxWidth, GizmoRenderParms parms)
         {
-            Rect rect = new Rect(topLeft.x, topLeft.y, GetWidth(maxWidth), 75f);
+            Rect rect = new Rect(topLeft.x, topLeft.y, GetWidth(maxWidth), Height);
             StandInScreen.Record(rect, $"<{LabelCap}>" + (TopRightLabel.NullOrEmpty() ? "" : " " + TopRightLabel));
             Event ev = Event.current;
             if (ev != null && ev.type == EventType.MouseDown && Mouse.IsOver(rect) && !disabled)
@@ -222,7 +224,7 @@ namespace RimWorld
         {
             mouseoverGizmo = null;
             float x = startX;
-            float y = UI.screenHeight - 35f - 75f;
+            float y = UI.screenHeight - 35f - Gizmo.Height;
             foreach (Gizmo gizmo in gizmos.OrderBy(g => g.Order).ToList())
             {
                 float width = gizmo.GetWidth(200f);
