@@ -5,8 +5,6 @@
 using HarmonyLib;
 using RimWorld;
 using System.Collections.Generic;
-using UnityEngine;
-using Verse;
 
 namespace ALRIVIK.Spellbook;
 

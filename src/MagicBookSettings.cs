@@ -5,7 +5,6 @@
  * or are reloaded. Include, Exclude and ResetRule write settings to disk themselves, while the
  * reset and clear methods leave writing to the caller.
  */
-using System;
 using System.Collections.Generic;
 using Verse;
 

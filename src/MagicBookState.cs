@@ -4,7 +4,6 @@
  * selection and indexes which selected object produced each signature. FindOwner later dequeues
  * from those queues, and End only clears the flag, leaving the rest for the next Begin.
  */
-using HarmonyLib;
 using System;
 using System.Collections.Generic;
 using Verse;
